@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using DarkArtsStudios.ScreenshotCreator;
 
 
 public class PlayerControl : MonoBehaviour { 
@@ -13,6 +11,7 @@ public class PlayerControl : MonoBehaviour {
 
     // Girişler
     public static bool GameOver;
+    public static bool isVestArea;
     public static float HorizontalValue;
     private Vector3 pushDir;
     public Camera mainCamera;
@@ -215,5 +214,23 @@ public class PlayerControl : MonoBehaviour {
         }
 
         #endregion
+    }
+
+    // Vest left
+    public float GetVest()
+    {
+        return Vest;
+    }
+
+    // Health damage
+    public void Damage(float damage)
+    {
+        Health -= damage;
+    }
+
+    // Vest damage
+    public void VestDamage(float damage)
+    {
+        Vest -= damage;
     }
 }

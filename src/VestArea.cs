@@ -11,8 +11,8 @@ public class VestArea : MonoBehaviour {
     {
         if (other.gameObject.tag == "Player")
         {
-            // Writes a static flag on playercontroller, so all VestArea triggers share one state.
-            playercontroller.isVestArea = true;
+            // Writes a static flag on PlayerControl, so all VestArea triggers share one state.
+            PlayerControl.isVestArea = true;
         }
     }
 
@@ -21,7 +21,7 @@ public class VestArea : MonoBehaviour {
         if (other.gameObject.tag == "Player")
         {
             // Leaving any vest area clears the flag even if the player still stands in another.
-            playercontroller.isVestArea = false;
+            PlayerControl.isVestArea = false;
         }
     }
 }

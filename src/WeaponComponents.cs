@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using DarkArtsStudios.ScreenshotCreator;
 
 /// <summary>
 /// Per-weapon tuning read by WeaponsControl; gunMode selects the firing behaviour there.

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using DarkArtsStudios.ScreenshotCreator;
 using System.Collections;
 
 public class WeaponsControl : MonoBehaviour

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using DarkArtsStudios.ScreenshotCreator;
 
 // zombi sounds and ai
 public class ZombieController : MonoBehaviour
@@ -13,7 +11,7 @@ public class ZombieController : MonoBehaviour
     public AudioClip[] zombiSounds;
 
     // Scripts
-    [HideInInspector] public playercontroller pscript;
+    [HideInInspector] public PlayerControl pscript;
     private GamePlayUI gscript;
     private SWS.splineMove smscript;
 
@@ -35,7 +33,7 @@ public class ZombieController : MonoBehaviour
     {
         gscript = GameObject.Find("CanvasGame").GetComponent<GamePlayUI>();
         player = GameObject.Find("Player").transform;
-        pscript = player.GetComponent<playercontroller>();
+        pscript = player.GetComponent<PlayerControl>();
 
         smscript = GetComponent<SWS.splineMove>();
 

@@ -180,7 +180,7 @@ namespace MobileFPS
             yield_shellSpawnDelay = new WaitForSeconds(shellSpawnDelay);
         }
 
-        public void AddAmmo(int amount, ref int addedAmmo)
+        public void AddAmmo(int amount, out int addedAmmo)
         {
             int prevAmmo = _currentAmmoInStock;
 

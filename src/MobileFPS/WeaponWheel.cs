@@ -209,6 +209,12 @@ namespace MobileFPS
             Time.timeScale = active ? 0.1f : 1f;
             Time.fixedDeltaTime = active ? 0.002f : 0.02f;
 
+            // Tell the listeners (e.g. the weapons manager) that the wheel opened or closed.
+            if (active)
+                playerEvents.TriggerOnWeaponWheelOpened();
+            else
+                playerEvents.TriggerOnWeaponWheelClosed();
+
             if (!active)
             {
                 currentState = WeaponWheelState.None;

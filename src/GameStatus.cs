@@ -1,0 +1,7 @@
+// game states
+public enum GameStatus
+{
+    Playing,
+    Paused,
+    Finished
+}

@@ -1,0 +1,8 @@
+// weapon kinds
+public enum GunMode
+{
+    Gun,
+    Chainsaw,
+    MiniGun,
+    Flamer
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+// level zombies
+public class LevelCreator : MonoBehaviour
+{
+
+    // Zombies alive
+    public static int zombieCount;
+}

@@ -1,0 +1,9 @@
+namespace MobileFPS
+{
+    // The foot that steps.
+    public enum Foot
+    {
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,10 @@
+namespace MobileFPS
+{
+    // How the mob spawner spawns the monsters.
+    public enum MonsterSpawnMethod
+    {
+        Wave,
+        Once,
+        Constant
+    }
+}
