@@ -488,7 +488,7 @@ namespace MobileFPS
                         combatLayer = UpdateChasing;
 
                         //Zombies know where their allies are...
-                        detectionMeter = 1f;
+                        detectionMeter = detectionTime;
                         break;
                     }
                 }
