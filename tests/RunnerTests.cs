@@ -176,7 +176,7 @@ public class RunnerTests : SceneTest
     [Theory]
     [InlineData(0, 2f)]
     [InlineData(1, -2f)]
-    public void Job08_TiltSteersOnlyInControlMode0AndHealthRegenerates(int mode, float horizontal)
+    public void Job08_TiltSteersOnlyInControlMode0JumpsAndHealthRegenerates(int mode, float horizontal)
     {
         Scene();
         PlayerControl.Health = 50f;
@@ -187,6 +187,9 @@ public class RunnerTests : SceneTest
         Assert.Equal(horizontal, PlayerControl.HorizontalValue);
         Assert.Equal(Math.Sign(horizontal), Math.Sign(PlayerAt.x));
         Assert.Equal(50f + 10 * F * 5f, PlayerControl.Health, 3);
+        EngineHost.SetButton("Jump", true);
+        EngineHost.Step(5, F);
+        Assert.True(PlayerAt.y > 1.3f);
     }
 
     [Fact]
