@@ -44,12 +44,11 @@ namespace UnityEngine
         }
     }
 
-    // The app: URLs are logged and recorded (no browser); reachability and platform come from the host.
+    // The app: URLs are logged and recorded (no browser); reachability comes from the host; it is a mobile game.
     public static class Application
     {
         internal static readonly List<string> openedUrls = new List<string>();
         internal static NetworkReachability reachability = NetworkReachability.NotReachable;
-        internal static bool mobile = true;
 
         public static void OpenURL(string url)
         {
@@ -64,7 +63,7 @@ namespace UnityEngine
 
         public static bool isMobilePlatform
         {
-            get { return mobile; }
+            get { return true; }
         }
     }
 
@@ -414,25 +413,12 @@ namespace UnityEngine
             Application.reachability = reachability;
         }
 
-        // Application.isMobilePlatform (default true).
-        public static void SetMobilePlatform(bool mobile)
-        {
-            Application.mobile = mobile;
-        }
-
-        // The file PlayerPrefs uses now (from PLAYERPREFS_FILE, or the default).
-        public static string PlayerPrefsFile
-        {
-            get { return PlayerPrefs.FilePath; }
-        }
-
         static partial void ResetDevice()
         {
             Input.tilt = default(Vector3);
             Input.buttonsDown.Clear();
             Application.openedUrls.Clear();
             Application.reachability = NetworkReachability.NotReachable;
-            Application.mobile = true;
             Handheld.vibrations = 0;
             PlayerPrefs.DropCache();
         }
