@@ -56,12 +56,6 @@ namespace UnityEngine
         /// <summary>Host: how far into the next state.</summary>
         public float nextNormalizedTime;
 
-        /// <summary>Host: the last SetLookAtWeight arguments and SetLookAtPosition position.</summary>
-        public float lookAtWeight;
-        public float lookAtBodyWeight;
-        public float lookAtHeadWeight;
-        public Vector3 lookAtPosition;
-
         /// <summary>A stable number for a parameter name (the same name always gives the same number).</summary>
         public static int StringToHash(string name)
         {
@@ -163,16 +157,13 @@ namespace UnityEngine
             get { return triggers.Count > 0 ? triggers[triggers.Count - 1] : null; }
         }
 
+        // Inverse kinematics is the engine's animation work: nothing to record.
         public void SetLookAtWeight(float weight, float bodyWeight, float headWeight)
         {
-            lookAtWeight = weight;
-            lookAtBodyWeight = bodyWeight;
-            lookAtHeadWeight = headWeight;
         }
 
         public void SetLookAtPosition(Vector3 position)
         {
-            lookAtPosition = position;
         }
 
         public bool IsInTransition(int layerIndex)
@@ -227,9 +218,6 @@ namespace UnityEngine
         /// <summary>Host: the name last passed to CrossFade (null if none).</summary>
         public string lastCrossFaded;
 
-        /// <summary>Host: every name passed to Play or CrossFade, in order.</summary>
-        public List<string> playedNames = new List<string>();
-
         public AnimationState this[string name]
         {
             get
@@ -247,14 +235,12 @@ namespace UnityEngine
         public bool Play(string animation)
         {
             lastPlayed = animation;
-            playedNames.Add(animation);
             return true;
         }
 
         public void CrossFade(string animation)
         {
             lastCrossFaded = animation;
-            playedNames.Add(animation);
         }
     }
 
@@ -262,24 +248,14 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        /// <summary>Seconds. Host: settable directly, or through Create.</summary>
+        /// <summary>Seconds. Host: settable.</summary>
         public float length { get; set; }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-        {
-            AudioClip clip = new AudioClip();
-            clip.name = name;
-            clip.length = frequency > 0 ? (float)lengthSamples / frequency : 0f;
-            return clip;
-        }
     }
 
     /// <summary>Plays nothing; records what was played. isPlaying follows game time.</summary>
     public class AudioSource : Behaviour
     {
         private static readonly List<AudioClip> clipsAtPoint = new List<AudioClip>();
-        private static readonly List<Vector3> positionsAtPoint = new List<Vector3>();
-        private static readonly List<float> volumesAtPoint = new List<float>();
 
         private bool playing;
         private float playStart;
@@ -302,18 +278,6 @@ namespace UnityEngine
         public static IReadOnlyList<AudioClip> clipsPlayedAtPoint
         {
             get { return clipsAtPoint; }
-        }
-
-        /// <summary>Host: the position of each entry of clipsPlayedAtPoint.</summary>
-        public static IReadOnlyList<Vector3> pointsPlayedAt
-        {
-            get { return positionsAtPoint; }
-        }
-
-        /// <summary>Host: the volume of each entry of clipsPlayedAtPoint.</summary>
-        public static IReadOnlyList<float> volumesPlayedAtPoint
-        {
-            get { return volumesAtPoint; }
         }
 
         /// <summary>True from Play for the clip's length of game time; false after Stop or without a clip.</summary>
@@ -371,16 +335,12 @@ namespace UnityEngine
                 return;
             }
             clipsAtPoint.Add(clip);
-            positionsAtPoint.Add(position);
-            volumesAtPoint.Add(volume);
         }
 
         /// <summary>Host (called from EngineHost.Reset): forgets PlayClipAtPoint sounds, restores the screen size.</summary>
         internal static void ResetMedia()
         {
             clipsAtPoint.Clear();
-            positionsAtPoint.Clear();
-            volumesAtPoint.Clear();
             Screen.width = Screen.DefaultWidth;
             Screen.height = Screen.DefaultHeight;
         }
@@ -609,14 +569,12 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
             Sprite sprite = new Sprite();
             sprite.texture = texture;
             sprite.rect = rect;
-            sprite.pivot = pivot;
             return sprite;
         }
     }

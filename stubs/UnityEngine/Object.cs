@@ -113,10 +113,8 @@ namespace UnityEngine
 
         public bool CompareTag(string t) { return owner.CompareTag(t); }
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return owner.GetComponentInChildren<T>(includeInactive); }
-        public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return owner.GetComponentsInChildren<T>(includeInactive); }
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
@@ -170,10 +168,6 @@ namespace UnityEngine
 
         public string tag = "Untagged";
         public int layer;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name) : this(name, new Type[0])
         {
@@ -250,15 +244,7 @@ namespace UnityEngine
             return default(T);
         }
 
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in components)
-                if (type.IsInstanceOfType(c) && !c.destroyed)
-                    return c;
-            return null;
-        }
-
-        public T[] GetComponents<T>()
+        internal T[] GetComponents<T>()
         {
             return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray();
         }

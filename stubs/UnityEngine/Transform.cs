@@ -114,12 +114,6 @@ namespace UnityEngine
             get { return parentTransform == null ? localScale : Vector3.Scale(parentTransform.lossyScale, localScale); }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 localEulerAngles
         {
             get { return localRotation.eulerAngles; }
@@ -146,11 +140,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 d)
         {
             return rotation * d;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 d)
-        {
-            return Quaternion.Inverse(rotation) * d;
         }
 
         public void Translate(Vector3 translation, Space relativeTo = Space.Self)
