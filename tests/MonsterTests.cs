@@ -343,13 +343,23 @@ public class MonsterTests : SceneTest
     }
 
     [Fact]
-    public void Job29_OnceSpawnsEveryMobAtStartAndNoMore()
+    public void Job29_OnceSpawnsEveryMobAtStartAndNoMoreAndTheyHunt()
     {
-        Transform t = Spawner(MonsterSpawnMethod.Once, EngineHost.Prefab("Mob")).transform;
+        Hud();
+        PlayerHealth p = Player(new Vector3(5, 0, 5));
+        Zombie z = MakeZombie(Vector3.zero, 0);
+        Set(z, "detectionCurve", new AnimationCurve(new Keyframe(0, 1), new Keyframe(1, 0.4f)));
+        GameObject mob = EngineHost.Prefab("Mob");
+        z.transform.SetParent(mob.transform);
+        Transform t = Spawner(MonsterSpawnMethod.Once, mob).transform;
         EngineHost.Step(0.02f);
         Assert.Equal(3, t.childCount);
         EngineHost.Step(300, 0.02f);
         Assert.Equal(3, t.childCount);
+        Zombie spawned = t.GetChild(0).GetComponentInChildren<Zombie>();
+        Assert.Same(p.GetComponent<Target>(), spawned.currentTarget);
+        Assert.True(spawned.transform.position.z > 2f);
+        Assert.Empty(EngineHost.Exceptions);
     }
 
     static ExplosiveBarrel Barrel(Vector3 at, float radius, GameObject parts, GameObject fx)

@@ -652,7 +652,7 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
-        private Keyframe[] points = new Keyframe[0];
+        [SerializeField] private Keyframe[] points = new Keyframe[0];
 
         public AnimationCurve()
         {
