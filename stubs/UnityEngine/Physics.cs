@@ -560,20 +560,15 @@ namespace UnityEngine
 
         // ---- Geometry ----
 
-        static float Dot(Vector3 a, Vector3 b)
-        {
-            return a.x * b.x + a.y * b.y + a.z * b.z;
-        }
-
         internal static Vector3 ClosestOnSegment(Vector3 p, Vector3 a, Vector3 b)
         {
             Vector3 ab = b - a;
-            float len2 = Dot(ab, ab);
+            float len2 = Vector3.Dot(ab, ab);
             if (len2 < 1e-12f)
             {
                 return a;
             }
-            float s = Math.Clamp(Dot(p - a, ab) / len2, 0f, 1f);
+            float s = Math.Clamp(Vector3.Dot(p - a, ab) / len2, 0f, 1f);
             return a + ab * s;
         }
 
@@ -583,9 +578,9 @@ namespace UnityEngine
             Vector3 d1 = q1 - p1;
             Vector3 d2 = q2 - p2;
             Vector3 r = p1 - p2;
-            float a = Dot(d1, d1);
-            float e = Dot(d2, d2);
-            float f = Dot(d2, r);
+            float a = Vector3.Dot(d1, d1);
+            float e = Vector3.Dot(d2, d2);
+            float f = Vector3.Dot(d2, r);
             float s;
             float t;
             const float eps = 1e-12f;
@@ -602,7 +597,7 @@ namespace UnityEngine
             }
             else
             {
-                float c = Dot(d1, r);
+                float c = Vector3.Dot(d1, r);
                 if (e <= eps)
                 {
                     t = 0f;
@@ -610,7 +605,7 @@ namespace UnityEngine
                 }
                 else
                 {
-                    float b = Dot(d1, d2);
+                    float b = Vector3.Dot(d1, d2);
                     float denom = a * e - b * b;
                     s = denom > eps ? Math.Clamp((b * f - c * e) / denom, 0f, 1f) : 0f;
                     t = (b * s + f) / e;
@@ -634,8 +629,8 @@ namespace UnityEngine
         static float EnterSphere(Vector3 o, Vector3 d, Vector3 centre, float radius)
         {
             Vector3 oc = o - centre;
-            float b = Dot(oc, d);
-            float c = Dot(oc, oc) - radius * radius;
+            float b = Vector3.Dot(oc, d);
+            float c = Vector3.Dot(oc, oc) - radius * radius;
             float disc = b * b - c;
             if (disc < 0f)
             {
@@ -668,18 +663,18 @@ namespace UnityEngine
             }
             Vector3 u = ab * (1f / length);
             Vector3 w = o - a;
-            Vector3 dp = d - u * Dot(d, u);
-            Vector3 wp = w - u * Dot(w, u);
-            float A = Dot(dp, dp);
+            Vector3 dp = d - u * Vector3.Dot(d, u);
+            Vector3 wp = w - u * Vector3.Dot(w, u);
+            float A = Vector3.Dot(dp, dp);
             if (A > 1e-12f)
             {
-                float B = Dot(wp, dp);
-                float C = Dot(wp, wp) - radius * radius;
+                float B = Vector3.Dot(wp, dp);
+                float C = Vector3.Dot(wp, wp) - radius * radius;
                 float disc = B * B - A * C;
                 if (disc >= 0f)
                 {
                     t = (-B - (float)Math.Sqrt(disc)) / A;
-                    float along = Dot(w + d * t, u);
+                    float along = Vector3.Dot(w + d * t, u);
                     if (t >= 0f && along >= 0f && along <= length && (best < 0f || t < best))
                     {
                         best = t;
