@@ -100,9 +100,10 @@ public static class Program
         for (int frame = 1; frame <= frames && !PlayerControl.GameOver; frame++)
         {
             EngineHost.Step(FrameTime);
-            if (frame % 60 == 0)
-                Report(player, zombie, zombieControl);
-            if (zombie == null && frame % 60 == 0)
+            if (frame % 60 != 0)
+                continue;
+            Report(player, zombie, zombieControl);
+            if (zombie == null)
                 break;
         }
 
