@@ -110,12 +110,12 @@ public class ZombieController : MonoBehaviour
             // stop
             if (pscript.GetVest() == 0.0f)
             {
-                // Damage is applied every frame in range and grows with gscript.mytime; for
-                // example at mytime 600 it is 1 per frame to health, or 0.5 to the vest.
-                pscript.Damage(0.1f * gscript.mytime / 60.0f);
+                // Damage is applied over time in range and grows with gscript.mytime; for
+                // example at mytime 600 it is 60 a second to health, or 30 to the vest.
+                pscript.Damage(0.1f * gscript.mytime * Time.deltaTime);
             }
             else
-                pscript.VestDamage(0.05f * gscript.mytime / 60.0f);
+                pscript.VestDamage(0.05f * gscript.mytime * Time.deltaTime);
         }
         else if (Distance < 5f)
         {
@@ -165,8 +165,9 @@ public class ZombieController : MonoBehaviour
     // Attack
     public void Damage(float damage)
     {
-        // Each hit at or below zero health runs the kill block again, so EnemysKill can rise more
-        // than once per zombie.
+        // A zombie already at or below zero health is dead, so it is counted once.
+        if (health <= 0f)
+            return;
         health -= damage;
 
         // death anim + audio disable

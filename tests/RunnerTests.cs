@@ -286,6 +286,9 @@ public class RunnerTests : SceneTest
         ui.mytime = 1200f;
         EngineHost.Step(F);
         Assert.Equal(98.5f, PlayerControl.Vest, 2);
+        // The damage is by time: a frame twice as long does twice as much.
+        EngineHost.Step(2 * F);
+        Assert.Equal(96.5f, PlayerControl.Vest, 2);
         EngineHost.Step(105, F);
         Assert.Equal(0f, PlayerControl.Vest);
         Assert.InRange(PlayerControl.Health, 1f, 99f);
@@ -326,6 +329,7 @@ public class RunnerTests : SceneTest
         Assert.Equal(0, GamePlayUI.EnemysKill);
         Assert.Empty(hud.texts);
         z.Damage(40f);
+        z.Damage(10f); // a hit on the dead zombie counts no second kill
         Assert.Equal(1, GamePlayUI.EnemysKill);
         Assert.Equal("1", hud.texts.Single().text);
         Assert.True(z.GetComponent<AudioSource>().mute);
