@@ -35,27 +35,34 @@ public class DownloadBitly : MonoBehaviour
 
     IEnumerator Start()
     {
-        publisherText.text = publisherName.ToString();
+        if (publisherText)
+            publisherText.text = publisherName.ToString();
         // Default click target: a store search for publisherName, kept when offline.
         downloadedLink = "market://search?q=pub:" + publisherName;
 
-        // Downloads run one after another. The text returned from Link replaces the click target.
+        // Downloads run one after another. A download that fails is not used; the text returned
+        // from Link replaces the click target.
         if (Application.internetReachability != NetworkReachability.NotReachable)
         {
             WWW www = new WWW(Image);
             yield return www;
-            downloadedImage = www.texture;
+            if (string.IsNullOrEmpty(www.error))
+                downloadedImage = www.texture;
+            www.Dispose();
 
             WWW wwwLink = new WWW(Link);
             yield return wwwLink;
-            downloadedLink = wwwLink.text;
+            if (string.IsNullOrEmpty(wwwLink.error))
+                downloadedLink = wwwLink.text;
+            wwwLink.Dispose();
 
             if (downloadedImage != null && downloadedLink != null)
             {
                 // Uses the whole texture with a centred pivot, and the image replaces the
                 // publisher text.
                 DownloadButtonImage.sprite = Sprite.Create(downloadedImage, new Rect(0, 0, downloadedImage.width, downloadedImage.height), new Vector2(0.5f, 0.5f));
-                publisherText.enabled = false;
+                if (publisherText)
+                    publisherText.enabled = false;
                 ImageLight.SetActive(true);
             }
         }

@@ -11,7 +11,7 @@ using Xunit;
 
 public class RunnerUiTests : SceneTest
 {
-    // A local HTTP server: /img gives imageBody, any other path the link text.
+    // A local HTTP server: /img gives imageBody, /link the link text, any other path 404.
     static TcpListener Serve(byte[] imageBody, string link)
     {
         TcpListener server = new TcpListener(IPAddress.Loopback, 0);
@@ -25,8 +25,10 @@ public class RunnerUiTests : SceneTest
                     NetworkStream s = c.GetStream();
                     byte[] buf = new byte[4096];
                     int n = await s.ReadAsync(buf, 0, buf.Length);
-                    byte[] body = Encoding.ASCII.GetString(buf, 0, n).StartsWith("GET /img") ? imageBody : Encoding.UTF8.GetBytes(link);
-                    byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
+                    string request = Encoding.ASCII.GetString(buf, 0, n);
+                    bool found = request.StartsWith("GET /img") || request.StartsWith("GET /link");
+                    byte[] body = request.StartsWith("GET /img") ? imageBody : Encoding.UTF8.GetBytes(found ? link : "Not Found");
+                    byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + (found ? "200 OK" : "404 Not Found") + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
                     await s.WriteAsync(head, 0, head.Length);
                     await s.WriteAsync(body, 0, body.Length);
                 }
@@ -38,8 +40,8 @@ public class RunnerUiTests : SceneTest
     // A PNG signature and IHDR chunk of a 64 x 32 image.
     static readonly byte[] Png = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R', 0, 0, 0, 64, 0, 0, 0, 32, 8, 6, 0, 0, 0 };
 
-    // Runs DownloadBitly in a scene with its UI objects until the link is downloaded (bounded).
-    static DownloadBitly RunDownload(bool online, byte[] image, out Image button, out Text publisher, out GameObject light)
+    // Runs DownloadBitly in a scene with its UI objects until the link or image is shown (bounded).
+    static DownloadBitly RunDownload(bool online, byte[] image, out Image button, out Text publisher, out GameObject light, string linkPath = "/link")
     {
         light = Make("Download_Light_Animation");
         button = Make("Download_Button", typeof(Image)).GetComponent<Image>();
@@ -49,11 +51,11 @@ public class RunnerUiTests : SceneTest
         TcpListener server = Serve(image, "https://example.test/app");
         string root = "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port;
         d.Image = root + "/img";
-        d.Link = root + "/link";
+        d.Link = root + linkPath;
         d.publisherName = "Pub";
         if (online)
             EngineHost.SetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
-        for (int i = 0; i < 500 && (i == 0 || online && Get<string>(d, "downloadedLink").StartsWith("market")); i++)
+        for (int i = 0; i < 500 && (i == 0 || online && Get<string>(d, "downloadedLink").StartsWith("market") && button.sprite == null); i++)
         {
             EngineHost.Step(0.02f);
             Thread.Sleep(5);
@@ -93,6 +95,17 @@ public class RunnerUiTests : SceneTest
         Assert.False(light.activeSelf);
         d.ButtonClick();
         Assert.Equal(url, EngineHost.OpenedUrls[0]);
+    }
+
+    [Fact]
+    public void Job7_FailedLinkDownloadKeepsStoreSearchLink()
+    {
+        Image button;
+        Text publisher;
+        GameObject light;
+        DownloadBitly d = RunDownload(true, Png, out button, out publisher, out light, "/missing");
+        d.ButtonClick();
+        Assert.Equal("market://search?q=pub:Pub", EngineHost.OpenedUrls[0]);
     }
 
     static RandomAmmo Ammo(params int[] bought)

@@ -268,7 +268,7 @@ namespace UnityEngine
     }
 
     // A real HTTP GET through the framework's HttpClient; a coroutine yielding it waits until done.
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         private static readonly HttpClient client = new HttpClient();
 
@@ -338,6 +338,11 @@ namespace UnityEngine
         public string text
         {
             get { return Encoding.UTF8.GetString(bytes); }
+        }
+
+        // Nothing native is held here to free; the body is already in managed memory.
+        public void Dispose()
+        {
         }
 
         // A texture sized from the PNG header (width, height: big-endian at bytes 16..23); null for no PNG.
