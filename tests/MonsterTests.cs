@@ -123,6 +123,13 @@ public class MonsterTests : SceneTest
         hand.position = new Vector3(0, 1, 5);
         EngineHost.Step(0.02f);
         Assert.InRange(p.health, 65f, 85f);
+        // Its target dead, it patrols again.
+        Tagged("Waypoint", new Vector3(3, 0, 0));
+        Set(z, "patrolPauseLength", new Vector2(0.1f, 0.1f));
+        p.ReceiveDamage(200f);
+        float x = z.transform.position.x;
+        EngineHost.Step(100, 0.02f);
+        Assert.True(z.transform.position.x > x + 0.1f);
         Assert.Empty(EngineHost.Exceptions);
     }
 
@@ -184,7 +191,7 @@ public class MonsterTests : SceneTest
     public void Job26_ShotByUnseenPossibleTargetSendsItPatrolling()
     {
         Hud();
-        Tagged("Waypoint", new Vector3(0, 0, -3));
+        Tagged("Waypoint", new Vector3(0, 0, 3));
         PlayerHealth p = Player(new Vector3(0, 0, -5));
         Zombie z = MakeZombie(Vector3.zero, 0);
         Target stranger = MakeZombie(new Vector3(0, 0, 30), 0).GetComponent<Target>();
@@ -206,6 +213,7 @@ public class MonsterTests : SceneTest
         Hud();
         PlayerHealth p = Player(new Vector3(0, 0, 6));
         Spider s = Monster<Spider>(Vector3.zero, 0);
+        Tagged("Waypoint", new Vector3(3, 0, 0));
         GameObject jet = Child(s.gameObject, "Jet", new Vector3(0, 0.5f, 0.5f)).gameObject;
         ParticleSystem ps = jet.AddComponent<ParticleSystem>();
         PoisonJet pj = jet.AddComponent<PoisonJet>();
@@ -225,10 +233,19 @@ public class MonsterTests : SceneTest
         Assert.Equal(95f, p.health);
         Assert.Equal(100f, s.GetComponent<MonsterHealth>().health);
         Assert.Equal(95f, barrel.health);
-        // A dead target is dropped and the jet stops.
+        // A dead target is dropped, the jet stops and it patrols again.
+        Set(s, "patrolPauseLength", new Vector2(0.1f, 0.1f));
         p.ReceiveDamage(200f);
         EngineHost.Step(10, 0.02f);
         Assert.Null(s.currentTarget);
+        Assert.False(ps.isPlaying);
+        float x = s.transform.position.x;
+        EngineHost.Step(30, 0.02f);
+        Assert.True(s.transform.position.x > x + 0.1f);
+        // A jet stopped before its start delay stays off.
+        pj.StartJet(p.transform);
+        pj.StopJet();
+        EngineHost.Step(50, 0.02f);
         Assert.False(ps.isPlaying);
         Assert.Empty(EngineHost.Exceptions);
     }
@@ -291,21 +308,26 @@ public class MonsterTests : SceneTest
     }
 
     [Fact]
-    public void Job28_SmallHitsGetNoReactionHealthCapsAndAKillCountsOnce()
+    public void Job28_SmallHitsGetNoReactionHealthCapsAtStartAndAKillCountsOncePerLife()
     {
         Hud();
         MonsterHealth h = MakeZombie(Vector3.zero, 0).GetComponent<MonsterHealth>();
+        Set(h, "_health", 150f);
         Animator anim = h.GetComponent<Animator>();
         EngineHost.Step(0.02f);
         h.ReceiveDamage(-10f);
-        Assert.Equal(90f, h.health);
+        Assert.Equal(140f, h.health);
         h.RestoreHealth(50f);
-        Assert.Equal(100f, h.health);
+        Assert.Equal(150f, h.health);
         Assert.False(anim.WasTriggered("GetHit"));
         h.ReceiveDamage(150f);
         h.ReceiveDamage(20f);
         Assert.Equal(1, GamePlayUI.EnemysKill);
         Assert.Equal(1, anim.TriggerCount("Die"));
+        // Respawned, though nothing listens for it, it can die again.
+        h.GetComponent<MonsterEvents>().TriggerOnRespawn();
+        h.ReceiveDamage(20f);
+        Assert.Equal(2, GamePlayUI.EnemysKill);
     }
 
     static MobSpawner Spawner(MonsterSpawnMethod method, GameObject mob)
@@ -384,6 +406,7 @@ public class MonsterTests : SceneTest
         ExplosiveBarrel a = Barrel(Vector3.zero, 10, parts, fx);
         ExplosiveBarrel near = Barrel(new Vector3(-1, 0, 0), 2, parts, fx);
         ExplosiveBarrel far = Barrel(new Vector3(5, 0, 0), 10, parts, fx);
+        far.gameObject.AddComponent<SphereCollider>(); // two colliders, damaged once
         Rigidbody box = Make("Box", typeof(SphereCollider), typeof(Rigidbody)).GetComponent<Rigidbody>();
         box.transform.position = new Vector3(0, 0, 3);
         a.ReceiveDamage(60f);
@@ -424,9 +447,9 @@ public class MonsterTests : SceneTest
         GameObject loot = Assert.Single(GameObject.FindGameObjectsWithTag("Loot"));
         Assert.Equal(new Vector3(0, 0.52f, 0), loot.transform.position);
         Assert.True(broken.activeSelf && broken.transform.parent == null);
-        // Pushed along the crate's right axis (the side from Cross(up, d).y, which is 0 for an upright crate).
-        Assert.Equal(3f, Mathf.Abs(left.velocity.x), 3);
-        Assert.Equal(3f, Mathf.Abs(right.velocity.x), 3);
+        // Pushed outwards along the crate's right axis.
+        Assert.Equal(-3f, left.velocity.x, 3);
+        Assert.Equal(3f, right.velocity.x, 3);
         EngineHost.Step(0.02f);
         Assert.True(crate == null);
         Assert.Empty(EngineHost.Exceptions);

@@ -43,9 +43,9 @@ namespace MobileFPS
             {
                 // Invoke the event
                 OnRespawn();
-                // The entity is now alive
-                alive = true;
             }
+            // The entity is now alive
+            alive = true;
         }
 
         // Invokes OnHealthChanged event

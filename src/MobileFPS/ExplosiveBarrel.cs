@@ -54,8 +54,9 @@ namespace MobileFPS
 
 				//Go through all the hitcolliders colliders to achieve the explosive effect on al the rigidbodies nearby
 				Collider[] hitColliders = Physics.OverlapSphere(transform.position, explosionRadius, mask);
-				// A collider can be both pushed and damaged, and a barrel with several colliders
-				// is handled once for each.
+				// A collider can be both pushed and damaged; an object with several colliders is
+				// pushed once for each, but damaged once.
+				var damaged = new System.Collections.Generic.List<IDamageable>();
 				foreach (Collider collider in hitColliders)
 				{
 					//Add explosive force on the object
@@ -65,14 +66,15 @@ namespace MobileFPS
 
 					//Even though it is not destroyed, if contains IDamageable, receive explosion damage
 					IDamageable damageable = collider.GetComponent<IDamageable>();
-					if (damageable != null)
+					if (damageable != null && !damaged.Contains(damageable))
 					{
+						damaged.Add(damageable);
 						//Set damage according to the distance of the object
 						float distance = Vector3.Distance(collider.transform.position, transform.position);
 						// Damage falls off linearly, for example at 5 of 10 units the ratio is
 						// 0.5, so 120 gives 60. Distance is taken to the transform, so it can go
-						// past the radius and make the damage negative.
-						float distanceRatio = 1 - distance / explosionRadius;
+						// past the radius, where the ratio stays at 0.
+						float distanceRatio = Mathf.Clamp01(1 - distance / explosionRadius);
 						float neededHealth = distanceRatio * maxDamage;
 
 						// Other barrels caught in the blast may explode in turn, which chains the

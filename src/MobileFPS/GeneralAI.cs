@@ -161,9 +161,8 @@ namespace MobileFPS
 
             else if( target != null )
             {
-                // Allies are looked up as Zombie here, so an ally that is some other GeneralAI
-                // type stays in alliesInTrigger after leaving.
-                Zombie zombie = target.GetComponent< Zombie >();
+                // Allies are looked up as GeneralAI, as OnTriggerEnter adds them.
+                GeneralAI zombie = target.GetComponent< GeneralAI >();
 				
                 if( zombie != null && alliesInTrigger.Contains( zombie ) )
                 {

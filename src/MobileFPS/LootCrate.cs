@@ -59,9 +59,10 @@ namespace MobileFPS
 				{
 					Vector3 transformUp = thisTransform.up;
 					Vector3 partDirection = part.position - thisTransform.position;
-					// The cross product's y sign tells which side of the crate the part is on, and
-					// the part is pushed along the crate's right axis away from the centre.
-					float side = Mathf.Sign(Vector3.Cross(transformUp, partDirection).y);
+					// The cross product's sign along the crate's forward axis tells which side of the
+					// crate the part is on, and the part is pushed along the crate's right axis away
+					// from the centre.
+					float side = Mathf.Sign(Vector3.Dot(Vector3.Cross(transformUp, partDirection), thisTransform.forward));
 					Vector3 outwardsDirection = -thisTransform.right * side;
 					Vector3 impulseToApply = outwardsDirection * breakImpulse;
 

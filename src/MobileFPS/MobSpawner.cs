@@ -99,7 +99,8 @@ namespace MobileFPS
 
         private IEnumerator WaitForMobsDeath ()
         {
-            bool mobsAreDead = false;
+            // A wave that spawned no mobs has none to wait for.
+            bool mobsAreDead = spawnedMobs.Count == 0;
 
             while( mobsAreDead == false )
             {

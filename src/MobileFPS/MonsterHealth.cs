@@ -28,11 +28,13 @@ namespace MobileFPS
 
         private bl_HUDText m_HudText;
         private Transform hudPoint;
+        private float maxHealth;
 
         // Common
         private void Start ()
         {
             monsterEvents.OnDeath += HandleDeath;
+            maxHealth = _health;
             m_HudText = UnityEngine.GameObject.Find ("HUDText").GetComponent < bl_HUDText>();
             hudPoint = UnityEngine.GameObject.Find ("HudTextPoint").transform;
         }
@@ -63,16 +65,15 @@ namespace MobileFPS
         {
             float oldHealth = _health;
             
-            // Health is capped at 100 regardless of the starting _health, and reaching 0 raises
-            // OnDeath.
-            _health = Mathf.Clamp ( _health + amount, 0, 100 );
+            // Health is capped at the starting _health, and reaching 0 raises OnDeath.
+            _health = Mathf.Clamp ( _health + amount, 0, maxHealth );
 
             // The reported change is the clamped difference, so regeneration at full health
             // reports 0.
             monsterEvents.TriggerHealthChange ( _health - oldHealth, _health, changeType );
 
-            // Update keeps calling this at 0 health, so OnDeath fires again every frame while
-            // regeneration is on and health stays 0.
+            // TriggerOnDeath raises OnDeath only once until a respawn, however often this
+            // reaches 0.
             if( _health == 0 )
             {
                 monsterEvents.TriggerOnDeath ();

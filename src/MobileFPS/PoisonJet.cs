@@ -65,11 +65,12 @@ namespace MobileFPS
         }
 
         /// <summary>
-        /// Stopping does not cancel a pending start coroutine, so a jet stopped within startDelay
-        /// of starting will still turn on.
+        /// Stopping also cancels a pending start coroutine, so a jet stopped within startDelay
+        /// of starting stays off.
         /// </summary>
         public void StopJet ()
         {
+            StopAllCoroutines ();
             jetParticles.Stop ();
 
             if( jetAudio != null )

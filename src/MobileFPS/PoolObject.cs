@@ -11,10 +11,9 @@ namespace MobileFPS
         protected float hideAfter = 15f;
         
         /// <summary>
-        /// Start runs only on the first activation, so only the first use gets the hide timer;
-        /// deactivation also stops it.
+        /// Every activation starts the hide timer; deactivation stops it.
         /// </summary>
-        protected virtual void Start()
+        protected virtual void OnEnable()
         {
             if (hide)
             {

@@ -100,6 +100,7 @@ namespace MobileFPS
                 thisAnimator.SetTrigger ( "Walk" );
 
                 currentState = EnemyState.Patrol;
+                thisAgent.Resume ();
                 FindCloseWaypoints ();
                 // Throws when FindCloseWaypoints found nothing, since the array is empty.
                 nextWaypoint = waypoints [ Random.Range ( 0, waypoints.Length ) ].position;
@@ -186,7 +187,7 @@ namespace MobileFPS
         {
             if( currentState != EnemyState.Attack )
             {
-                // The agent stops here and is resumed only when chasing starts again.
+                // The agent stops here and is resumed when chasing or patrol starts again.
                 thisAgent.Stop ();
                 currentState = EnemyState.Attack;
                 thisAnimator.SetTrigger ( "Attack" );

@@ -124,7 +124,7 @@ namespace MobileFPS
 
             thisAnimator = GetComponent<Animator>();
 
-            moveAnimSpeed = Random.Range(100, 200) / 100;
+            moveAnimSpeed = Random.Range(100, 200) / 100f;
 
             //Setting initial animation speed.
             thisAnimator.SetFloat(moveAnimSpeedParam, moveAnimSpeed);
@@ -259,7 +259,7 @@ namespace MobileFPS
 
                 currentState = EnemyState.Idle;
 
-                thisAnimator.SetFloat("Idle", Random.Range(100, 200) / 100);
+                thisAnimator.SetFloat("Idle", Random.Range(100, 200) / 100f);
 
                 thisAnimator.SetTrigger("Idle");
             }
@@ -277,12 +277,17 @@ namespace MobileFPS
             // distance, so remainingDistance can fall below 0.1 and end the patrol.
             if (currentState != EnemyState.Patrol)
             {
+                // State None comes from HandleAttackFromTarget, which set nextWaypoint to the
+                // attacker's point.
+                bool towardsAttacker = currentState == EnemyState.None;
                 currentState = EnemyState.Patrol;
 
                 FindCloseWaypoints();
 
-                nextWaypoint = waypoints[Random.Range(0, waypoints.Length)].position;
+                if (!towardsAttacker)
+                    nextWaypoint = waypoints[Random.Range(0, waypoints.Length)].position;
 
+                thisAgent.Resume();
                 thisAgent.speed = walkSpeed;
                 thisAgent.stoppingDistance = 0f;
                 thisAgent.SetDestination(nextWaypoint);
@@ -549,7 +554,7 @@ namespace MobileFPS
             if (!currentTarget)
             {
                 // Reacts only to the current possible target, and only if it isn't already heading
-                // to that point; state None forces UpdatePatrol to run its entry setup.
+                // to that point; state None makes UpdatePatrol run its entry setup toward it.
                 if (nextWaypoint != target.attackPoint && target == possibleTarget)
                 {
                     currentState = EnemyState.None;
