@@ -193,6 +193,7 @@ public class PlayerTests : SceneTest
             weapon = Part<Weapon>(go, "Weapon");
             Set(weapon, "weaponAnimator", weapon.gameObject.AddComponent<Animator>());
             anim = Part<Animator>(weapon.gameObject, "Model");
+            anim.transform.localRotation = Quaternion.Euler(0, 90, 0);
             WeaponMovement wm = anim.gameObject.AddComponent<WeaponMovement>();
             Set(wm, "movementIO", m);
             Set(wm, "lookAround", go.AddComponent<LookAround>());
@@ -208,6 +209,8 @@ public class PlayerTests : SceneTest
         Assert.All(left.playedVolumes.Concat(right.playedVolumes), v => Assert.Equal(0.35f, v));
         Assert.True(anim.GetBool("Walk"));
         Assert.False(anim.GetBool("Sprint"));
+        // With no sway input the model stays at its rest rotation.
+        Assert.True(Quaternion.Angle(anim.transform.localRotation, Quaternion.Euler(0, 90, 0)) < 0.1f);
         p.trySprint = true;
         EngineHost.Step(20, Dt);
         Assert.True(anim.GetBool("Sprint"));
@@ -336,7 +339,7 @@ public class PlayerTests : SceneTest
         EngineHost.Step(20, Dt);
         Assert.Equal(left, health.health);
 
-        // 100 m: over 60 m/s, more than the whole bar.
+        // 100 m: over 60 m/s, the whole bar (maxFallDamage).
         p.transform.position = new Vector3(0f, 100f, 0f);
         EngineHost.Step(200, Dt);
         Assert.Equal(0f, health.health);

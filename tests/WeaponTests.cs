@@ -136,6 +136,7 @@ public class WeaponTests : SceneTest
     {
         Rig();
         HitscanWeapon gun = Gun<HitscanWeapon>("Pistol");
+        MeshRenderer model = Child("Model", gun.transform, Vector3.zero).AddComponent<MeshRenderer>();
         ShotgunWeapon sg = Gun<ShotgunWeapon>("Shotgun");
         Set(sg, "_fieldOfView", 80f);
         EngineHost.Step(0.02f);
@@ -165,6 +166,11 @@ public class WeaponTests : SceneTest
         wm.SelectWeapon(null);
         Assert.False(wm.hasWeaponEquipped);
         wm.SelectWeapon(gun);
+        // Shown again before a delayed hide ends, it stays visible.
+        gun.Hide(0.5f);
+        gun.Show(0f);
+        EngineHost.Step(30, 0.02f);
+        Assert.True(model.enabled);
         events.TriggerOnRespawn();
         Assert.False(wm.hasWeaponEquipped);
         Assert.False(wm.HasWeapon("Pistol"));
@@ -180,6 +186,9 @@ public class WeaponTests : SceneTest
         body.useGravity = false;
         bool attacked = false;
         barrel.GetComponent<Target>().OnWasAttacked += t => attacked = true;
+        // A tracer with no spawn point is skipped, and the shot still lands.
+        Set(gun, "hasTracer", true);
+        Set(gun, "tracerPrefab", EngineHost.Prefab("Tracer").transform);
         EngineHost.Step(0.02f);
         wm.AddWeapon("Pistol");
         EngineHost.Step(10, 0.02f);

@@ -326,9 +326,9 @@ namespace MobileFPS
                 return;
             }
 
-            // Spawns when the roll equals the middle value; with odds 1, Range(0, 2) gives 0 or 1
-            // and spawns on 0, so roughly one shot in two, not every shot.
-            if (Random.Range(0, tracerSpawnOdds + 1) == tracerSpawnOdds / 2)
+            // Spawns when the roll equals the middle value: one shot in tracerSpawnOdds, every shot
+            // with odds 1.
+            if (Random.Range(0, tracerSpawnOdds) == tracerSpawnOdds / 2)
                 Instantiate(tracerPrefab, position, Quaternion.LookRotation(direction));
         }
 
@@ -366,7 +366,7 @@ namespace MobileFPS
                 }
 
                 if (hasTracer)
-                    TrySpawnTracer(tracerSpawnPoint.position, ray.direction);
+                    TrySpawnTracer(tracerSpawnPoint ? tracerSpawnPoint.position : Vector3.zero, ray.direction);
 
                 RaycastHit hitInfo;
                 // Trigger colliders are ignored, so melee triggers and zones never stop bullets.
@@ -447,14 +447,16 @@ namespace MobileFPS
             }
 
             muzzleFlash.enabled = true;
-            // The flash light is used without a null check, unlike the mesh.
-            muzzleFlashLight.enabled = true;
+            // The flash light is optional.
+            if (muzzleFlashLight)
+                muzzleFlashLight.enabled = true;
 
             for (int i = 0; i < flashFrameCount; i++)
                 yield return null;
 
             muzzleFlash.enabled = false;
-            muzzleFlashLight.enabled = false;
+            if (muzzleFlashLight)
+                muzzleFlashLight.enabled = false;
         }
 
         protected IEnumerator EjectShell()

@@ -119,7 +119,8 @@ namespace MobileFPS
                 }
                 else
                 {
-                    AudioSource.PlayClipAtPoint(painClips[Random.Range(0, painClips.Length)], transform.position);
+                    if (painClips.Length > 0)
+                        AudioSource.PlayClipAtPoint(painClips[Random.Range(0, painClips.Length)], transform.position);
                 }
             }
         }
@@ -131,10 +132,10 @@ namespace MobileFPS
 
             if (currentSpeed > minDamageSpeed)
             {
-                // Damage scales linearly with speed over maxDamageSpeed. At 30 with the defaults
-                // (60, 100) that is 0.5 × 100 = 50 damage; the health clamp keeps health from
-                // going below 0.
-                float fallDamagePercent = currentSpeed / maxDamageSpeed;
+                // Damage scales linearly with speed over maxDamageSpeed, up to maxFallDamage. At 30
+                // with the defaults (60, 100) that is 0.5 × 100 = 50 damage; the health clamp
+                // keeps health from going below 0.
+                float fallDamagePercent = Mathf.Min(currentSpeed / maxDamageSpeed, 1f);
                 float finalDamage = fallDamagePercent * maxFallDamage;
 
                 AddjustHealth(-finalDamage, HealthChangeType.FallDamage);

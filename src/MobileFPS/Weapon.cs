@@ -128,8 +128,9 @@ namespace MobileFPS
         // before actually showing it.
         public virtual void Show(float delay)
         {
-            // Show does not stop running coroutines, unlike Hide.
+            // Like Hide, Show stops running coroutines, so a pending delayed hide is cancelled.
             weaponAnimator.enabled = true;
+            StopAllCoroutines();
             // Start the ToggleRenderers coroutine.
             StartCoroutine(ToggleRenderers(true, delay));
             // Trigger the "Show" animation.

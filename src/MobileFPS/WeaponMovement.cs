@@ -168,12 +168,12 @@ namespace MobileFPS
 
             // Find a final quaternion using the above quaternions
             var finalRotation = Quaternion.Lerp(
-                      weaponModel.localRotation,
+                      Quaternion.Inverse(initialRotation) * weaponModel.localRotation,
                       deltaRotation1 * deltaRotation2,
                       Time.deltaTime * strafeSwaySpeed);
 
-            // Lerp reads back a rotation that already includes initialRotation, so sway is
-            // smoothed toward the target frame by frame rather than set directly.
+            // Lerp starts from the current sway without initialRotation, so sway is smoothed
+            // toward the target frame by frame rather than set directly.
             weaponModel.localRotation = initialRotation * finalRotation;
         }
     }
