@@ -26,8 +26,9 @@ public class RunnerUiTests : SceneTest
                     byte[] buf = new byte[4096];
                     int n = await s.ReadAsync(buf, 0, buf.Length);
                     string request = Encoding.ASCII.GetString(buf, 0, n);
-                    bool found = request.StartsWith("GET /img") || request.StartsWith("GET /link");
-                    byte[] body = request.StartsWith("GET /img") ? imageBody : Encoding.UTF8.GetBytes(found ? link : "Not Found");
+                    bool isImage = request.StartsWith("GET /img");
+                    bool found = isImage || request.StartsWith("GET /link");
+                    byte[] body = isImage ? imageBody : Encoding.UTF8.GetBytes(found ? link : "Not Found");
                     byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + (found ? "200 OK" : "404 Not Found") + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
                     await s.WriteAsync(head, 0, head.Length);
                     await s.WriteAsync(body, 0, body.Length);
